@@ -83,11 +83,19 @@ namespace IDE_Buddy_WPF
                 if (CheckIfSet(groupId, senderName))
                 {
                     // Both values are escaped so spaces or '&' in a name cannot split the query
-                    // string. Wait() blocks until the request finishes, before the message box
-                    // appears.
-                    client.GetAsync("https://notify.example/sendNewAlarm?groupId=" + Uri.EscapeDataString(groupId) + "&sender=" + Uri.EscapeDataString(senderName)).Wait();
+                    // string. Result blocks until the request finishes, before the message box
+                    // appears; an unreachable server or an error status is reported as a failure.
+                    bool sent;
+                    try
+                    {
+                        sent = client.GetAsync("https://notify.example/sendNewAlarm?groupId=" + Uri.EscapeDataString(groupId) + "&sender=" + Uri.EscapeDataString(senderName)).Result.IsSuccessStatusCode;
+                    }
+                    catch (AggregateException)
+                    {
+                        sent = false;
+                    }
 
-                    MessageBox.Show("Erledigt!", "ICE Buddy");
+                    MessageBox.Show(sent ? "Erledigt!" : "Alarm konnte nicht gesendet werden!", "ICE Buddy");
 
                     // The application ends only on this path; the other paths leave the form open
                     // until OK or Cancel.
