@@ -28,8 +28,6 @@ namespace IDE_Buddy_WPF
             Hide();
             bool hasConfigParam = false;
 
-            Environment.GetCommandLineArgs();
-
             if (Environment.GetCommandLineArgs().Length > 1)
             {
                 foreach (String c in Environment.GetCommandLineArgs())
